@@ -1,0 +1,16 @@
+using System.Xml;
+
+namespace Quabeto.Bot {
+    public class ConfigFile {
+        XmlDocument xdoc;
+        public ConfigFile(string Filename) {
+            xdoc = new XmlDocument();
+            xdoc.XmlResolver = null;
+            xdoc.Load(Filename);
+        }
+        public string Setting(string SettingName) {
+            XmlNodeList lst = xdoc.GetElementsByTagName(SettingName);
+            return lst[0].InnerXml;
+        }
+    }
+}

@@ -16,6 +16,7 @@ namespace Quabeto.ASE
             IPEndPoint ep = new IPEndPoint(address, port);
             s.Connect(ep);
             s.Send(Query);
+            ReadBuffer(1);
 		}
 
 		private void ReadBuffer(int Expect)
@@ -54,10 +55,23 @@ namespace Quabeto.ASE
 		//Read next byte. Reads the next packet if nessesary
 		public byte ReadByte()
         {
-			byte value = buffer[offset++];
             if (offset >= buffer.Length)
                 ReadBuffer(2);
+			byte value = buffer[offset++];
 			return value;
+		}
+
+		//Read a string: a length byte that counts itself, then the text. 0 gives null
+		public string ReadString()
+		{
+			int length = ReadByte();
+			if (length == 0)
+				return null;
+
+			byte[] text = new byte[length - 1];
+			for (int i = 0; i < text.Length; i++)
+				text[i] = ReadByte();
+			return Encoding.ASCII.GetString(text);
 		}
 
 		private byte[] buffer;

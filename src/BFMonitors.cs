@@ -62,5 +62,14 @@ namespace Quabeto.ASE
 			if (Monitors.Count == 0)
 				mTimer.Enabled = false;
 		}
+
+		public void ReportStatus(IrcStream Stream)
+		{
+			if (Monitors.Count == 0)
+				Stream.Send("I am not monitoring anything");
+
+			foreach (BFMonitor monitor in Monitors.Values)
+				Stream.Send(String.Format("Monitoring '{0}', reporting to {1}", monitor.Match, monitor.Dest));
+		}
 	}
 }

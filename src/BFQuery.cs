@@ -76,6 +76,12 @@ namespace Quabeto.Bot
             Servers.Add(server);
         }
 
+        public static void QueryServer(IrcStream Stream, string IP, int Port)
+        {
+            IPAddress ipaddress = Dns.GetHostByName(IP).AddressList[0];
+            QueryAndDisplay(ipaddress.Address, Port, Stream, true);
+        }
+
         private static void QueryAndDisplay(long Address, int Port, IrcStream Stream, bool ListPlayers)
         {
             IPAddress ipaddress = new IPAddress(Address);

@@ -12,5 +12,12 @@ namespace Quabeto.Bot {
             XmlNodeList lst = xdoc.GetElementsByTagName(SettingName);
             return lst[0].InnerXml;
         }
+        public string[] Settings(string SettingName) {
+            XmlNodeList lst = xdoc.GetElementsByTagName(SettingName);
+            string[] values = new string[lst.Count];
+            for(int i = 0; i < lst.Count; i++)
+                values[i] = lst[i].InnerXml;
+            return values;
+        }
     }
 }

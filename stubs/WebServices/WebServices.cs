@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Security;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml;
@@ -52,14 +51,11 @@ namespace Quabeto.WebServices
 				return;
 			}
 
-			Hashtable words = ReadTable(language + ".txt");
-			StringBuilder result = new StringBuilder();
-			foreach (string word in text.Split(' '))
-			{
-				string translated = (string)words[word.ToLower()];
-				result.Append(result.Length > 0 ? " " : "").Append(translated == null ? word : translated);
-			}
-			await Answer(Context, String.Format("<TranslateResponse xmlns=\"{0}\"><TranslateResult>{1}</TranslateResult></TranslateResponse>", Namespace, SecurityElement.Escape(result.ToString())));
+			Hashtable dictionary = ReadTable(language + ".txt");
+			string[] words = text.Split(' ');
+			for (int i = 0; i < words.Length; i++)
+				words[i] = (string)dictionary[words[i].ToLower()] ?? words[i];
+			await Answer(Context, String.Format("<TranslateResponse xmlns=\"{0}\"><TranslateResult>{1}</TranslateResult></TranslateResponse>", Namespace, SecurityElement.Escape(String.Join(" ", words))));
 		}
 
 		// The form field Chef in Swedish Chef speech
@@ -74,14 +70,18 @@ namespace Quabeto.WebServices
 			text = text.Replace('w', 'v').Replace('W', 'V');
 			text = Regex.Replace(text, @"i\b", "ee") + " Bork Bork Bork!";
 
-			Context.Response.ContentType = "text/xml; charset=utf-8";
-			await Context.Response.WriteAsync("<?xml version=\"1.0\" encoding=\"utf-8\"?><string xmlns=\"http://chef.example/\">" + SecurityElement.Escape(text) + "</string>");
+			await Reply(Context, "<string xmlns=\"http://chef.example/\">" + SecurityElement.Escape(text) + "</string>");
 		}
 
 		private static Task Answer(HttpContext Context, string Body)
 		{
+			return Reply(Context, "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + Body + "</soap:Body></soap:Envelope>");
+		}
+
+		private static Task Reply(HttpContext Context, string Xml)
+		{
 			Context.Response.ContentType = "text/xml; charset=utf-8";
-			return Context.Response.WriteAsync("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + Body + "</soap:Body></soap:Envelope>");
+			return Context.Response.WriteAsync("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + Xml);
 		}
 
 		private static Task Fault(HttpContext Context, string Message)

@@ -61,7 +61,7 @@ namespace Quabeto.Bot
             }
             else
             {
-                port = Convert.ToInt16(FullAddress.Substring(index + 1));
+                port = Convert.ToInt32(FullAddress.Substring(index + 1));
                 IP = FullAddress.Substring(0, index);
             }
             IPAddress ipaddress = Dns.GetHostByName(IP).AddressList[0];

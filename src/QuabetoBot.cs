@@ -92,7 +92,7 @@ namespace Quabeto.Bot
             IrcStream ChanStream = new IrcStream(connection.Sender, channel, true);
             IrcStream PMStream = new IrcStream(connection.Sender, user.Nick, false);
 
-            if (message.StartsWith("!weather"))
+            if (message.StartsWith("!weather "))
             {
                 string temp;
                 string cityname = message.Substring(9);
@@ -118,19 +118,26 @@ namespace Quabeto.Bot
                 int port;
                 string IP;
 
-                int portindex = message.IndexOf(" ", 11);
-                if (portindex == -1)
+                try
                 {
-                    IP = message.Substring(10);
-                    port = 14567;
-                }
-                else
-                {
-                    IP = message.Substring(10, portindex - 10);
-                    port = Convert.ToInt16(message.Substring(portindex + 1));
-                }
+                    int portindex = message.IndexOf(" ", 11);
+                    if (portindex == -1)
+                    {
+                        IP = message.Substring(10);
+                        port = 14567;
+                    }
+                    else
+                    {
+                        IP = message.Substring(10, portindex - 10);
+                        port = Convert.ToInt32(message.Substring(portindex + 1));
+                    }
 
-                BFQuery.QueryServer(PMStream, IP, port);
+                    BFQuery.QueryServer(PMStream, IP, port);
+                }
+                catch (Exception e)
+                {
+                    PMStream.Send(String.Format("Error: {0}", e.Message));
+                }
             }
             else if (message == "!pk")
                 BFQuery.FindPlayer(ChanStream, "]PK[");
@@ -141,14 +148,14 @@ namespace Quabeto.Bot
 
                 Monitors.AddMonitor(ChanStream, "]PK[");
 			}
-			else if (message.StartsWith("!bfmonitor"))
+			else if (message.StartsWith("!bfmonitor "))
 			{
                 if (null == Monitors)
                     Monitors = new BFMonitors();
 
                 Monitors.AddMonitor(ChanStream, message.Substring(11));
 			}
-            else if (message.StartsWith("!killmonitor"))
+            else if (message.StartsWith("!killmonitor "))
             {
                 if (null != Monitors)
                     Monitors.RemoveMonitor(ChanStream, message.Substring(13));

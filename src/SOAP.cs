@@ -85,11 +85,18 @@ namespace Quabeto.SOAP
 			text.Add ("Chef", Text);
 			WebClient wc = new WebClient ();
 			string URI = "http://chef.example/bork.asmx/CHEF";
-			byte [] responseArray = wc.UploadValues (URI,"POST", text);
+			try
+			{
+				byte [] responseArray = wc.UploadValues (URI,"POST", text);
 			
-			XmlDocument xmlDoc = new XmlDocument ();
-			xmlDoc.LoadXml(Encoding.UTF8.GetString(responseArray));
-			return xmlDoc.GetElementsByTagName("string")[0].InnerXml;
+				XmlDocument xmlDoc = new XmlDocument ();
+				xmlDoc.LoadXml(Encoding.UTF8.GetString(responseArray));
+				return xmlDoc.GetElementsByTagName("string")[0].InnerXml;
+			}
+			catch (Exception e)
+			{
+				return String.Format("An error occurred trying to translate: {0}", e.Message);
+			}
 		}
 	}
 }// namespace Quabeto.SOAP

@@ -68,9 +68,10 @@ namespace Quabeto.Tests
 				Assert.Equal("PRIVMSG Tester :" + Alamein, lines[0]);
 				Assert.Equal("PRIVMSG Tester :" + Wake, peer.Ask("#quabeto", "!bfserver 127.0.0.1")[0]);
 
-				lines = peer.Ask("#quabeto", "!bfserver 127.0.0.1 14000");
+				lines = peer.Ask("#quabeto", "!bfserver 127.0.0.1 40000");
 				Assert.Single(lines);
 				Assert.StartsWith("PRIVMSG Tester :Error: ", lines[0]);
+				Assert.StartsWith("PRIVMSG Tester :Error: ", peer.Ask("#quabeto", "!bfserver 127.0.0.1 abc")[0]);
 			}
 		}
 
@@ -128,6 +129,7 @@ namespace Quabeto.Tests
 		{
 			using (IrcPeer peer = IrcPeer.StartBot())
 			{
+				peer.Ask("#quabeto", "!bfmonitors");
 				Assert.Equal(new List<string> { "PRIVMSG Tester :I am not monitoring anything" }, peer.Ask("#quabeto", "!monitorstatus"));
 				peer.Ask("#quabeto", "!pkmonitor");
 				Assert.Equal(new List<string> { "PRIVMSG Tester :Monitoring ']PK[', reporting to #quabeto" }, peer.Ask("#quabeto", "!monitorstatus"));

@@ -30,6 +30,7 @@ namespace Quabeto.Tests
 			{
 				Assert.Equal(new List<string> { "PRIVMSG #quabeto :bonjour my ami" }, peer.Ask("#quabeto", "!french hello my friend"));
 				Assert.Empty(peer.Ask("#quabeto", "!translate hello"));
+				Assert.StartsWith("PRIVMSG #quabeto :An error occurred trying to translate: ", peer.Ask("#quabeto", "!translate en_ja hello")[0]);
 			}
 		}
 

@@ -22,10 +22,10 @@ namespace Quabeto.SOAP
 
 			string SOAPMessage = String.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><soap:Envelope xmlns:soap=""http://schemas.xmlsoap.org/soap/envelope/""><soap:Body><get{0}Temperature xmlns=""http://webservices.example/webservices/"" /></soap:Body></soap:Envelope>", City);
 
-			byte[] responseBytes = Encoding.ASCII.GetBytes(SOAPMessage);
+			byte[] requestBytes = Encoding.ASCII.GetBytes(SOAPMessage);
 
 			// Upload the SOAP message using the WebClient.
-			byte[] responseArray = wc.UploadData(URI, "POST", responseBytes);
+			byte[] responseArray = wc.UploadData(URI, "POST", requestBytes);
 
 			string result = Encoding.ASCII.GetString(responseArray);
 			

@@ -57,8 +57,7 @@ namespace Quabeto.ASE
         {
             if (offset >= buffer.Length)
                 ReadBuffer(2);
-			byte value = buffer[offset++];
-			return value;
+			return buffer[offset++];
 		}
 
 		//Read a string: a length byte that counts itself, then the text. 0 gives null

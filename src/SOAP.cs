@@ -81,7 +81,7 @@ namespace Quabeto.SOAP
 		public static string ToSwedish(string Text)
 		{
             // Bork
-			NameValueCollection text = new System.Collections.Specialized.NameValueCollection ();
+			NameValueCollection text = new NameValueCollection ();
 			text.Add ("Chef", Text);
 			WebClient wc = new WebClient ();
 			string URI = "http://chef.example/bork.asmx/CHEF";
